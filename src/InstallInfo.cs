@@ -29,7 +29,8 @@ namespace Cruscotto2018
 			DaInstallare=1,
 			Selezionato=2,
 			AppenaInstallato=3,
-			InInstallazione=4
+			InInstallazione=4,
+			Installato=5
 		}
 		/// <summary>
 		/// Nome del file Zip
