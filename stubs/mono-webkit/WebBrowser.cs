@@ -99,6 +99,16 @@ namespace Mono.WebKit
 		}
 
 		/// <summary>
+		/// Mono's WebBrowser asks for this whenever the control is enabled or disabled (a modal dialog
+		/// disables its owner) and forgets its document until LoadFinished comes. Nothing is drawn,
+		/// so the page is kept as it is and announced again at once.
+		/// </summary>
+		public void Reload(ReloadOption option)
+		{
+			if (document != null && LoadFinished != null) LoadFinished(this, new LoadFinishedEventArgs(document.page.Url));
+		}
+
+		/// <summary>
 		/// The page's script engine, with window.external set to the form's ObjectForScripting.
 		/// </summary>
 		internal Engine Script()
@@ -114,7 +124,6 @@ namespace Mono.WebKit
 		public bool Forward() { throw No(); }
 		public void Home() { throw No(); }
 		public void Reload() { throw No(); }
-		public void Reload(ReloadOption option) { throw No(); }
 		public void Stop() { throw No(); }
 		public void Go(int index) { throw No(); }
 		public void Go(int index, bool relative) { throw No(); }
