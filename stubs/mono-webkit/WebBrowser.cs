@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using AngleSharp;
@@ -99,13 +100,16 @@ namespace Mono.WebKit
 		}
 
 		/// <summary>
-		/// Mono's WebBrowser asks for this whenever the control is enabled or disabled (a modal dialog
-		/// disables its owner) and forgets its document until LoadFinished comes. Nothing is drawn,
-		/// so the page is kept as it is and announced again at once.
+		/// Mono's WebBrowser asks for this as a repaint whenever the control is enabled or disabled
+		/// (a modal dialog disables its owner), and forgets its document until a load finishes.
+		/// Nothing is drawn, so the page is kept as it is and the control is told at once that its
+		/// document is ready again (Mono's own flag, which LoadFinished sets), without a second
+		/// DocumentCompleted: Internet Explorer raises none for a refresh either.
 		/// </summary>
 		public void Reload(ReloadOption option)
 		{
-			if (document != null && LoadFinished != null) LoadFinished(this, new LoadFinishedEventArgs(document.page.Url));
+			if (document == null) return;
+			typeof(WebBrowserBase).GetField("documentReady", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Control.FromHandle(handle), true);
 		}
 
 		/// <summary>

@@ -23,6 +23,7 @@ namespace Cruscotto2018.Tests
 		static readonly List<KeyValuePair<string, Action<Form>>> expected = new List<KeyValuePair<string, Action<Form>>>();
 		static readonly HashSet<Form> handled = new HashSet<Form>();
 		public static readonly List<string> Messages = new List<string>();
+		static Exception failure;
 
 		static void Start()
 		{
@@ -58,6 +59,8 @@ namespace Cruscotto2018.Tests
 			if (!done.AsyncWaitHandle.WaitOne(120000)) throw new TimeoutException("the UI did not finish");
 			string[] left = expected.Select(e => e.Key).ToArray();
 			expected.Clear();
+			error = failure ?? error;
+			failure = null;
 			if (error != null) throw new Exception("UI test failed", error);
 			Assert.Empty(left);
 		}
@@ -125,7 +128,15 @@ namespace Cruscotto2018.Tests
 				Action<Form> action = expected[0].Value;
 				expected.RemoveAt(0);
 				handled.Add(form);
-				form.BeginInvoke((MethodInvoker)delegate { action(form); });
+				form.BeginInvoke((MethodInvoker)delegate
+				{
+					try { action(form); }
+					catch (Exception ex)
+					{
+						failure = failure ?? ex;
+						form.Close();
+					}
+				});
 				return;
 			}
 		}
