@@ -320,7 +320,24 @@ namespace Mono.WebKit
 		public bool HasAttribute(string name) { return element.HasAttribute(name); }
 		public IElementCollection All { get { return new ElementList(browser, element.QuerySelectorAll("*")); } }
 		public IElementCollection Children { get { return new ElementList(browser, element.Children); } }
-		public string InnerHTML { get { return element.InnerHtml; } set { element.InnerHtml = value; } }
+		/// <summary>
+		/// AngleSharp.Js binds an inline handler (onclick="...") when such an attribute is set, not
+		/// when markup is parsed into an element, so the new elements' handlers are set again, as a
+		/// browser binds them.
+		/// </summary>
+		public string InnerHTML
+		{
+			get { return element.InnerHtml; }
+			set
+			{
+				element.InnerHtml = value;
+				foreach (Dom.IElement child in element.QuerySelectorAll("*"))
+				{
+					foreach (Dom.IAttr handler in child.Attributes.Where(a => a.Name.StartsWith("on")).ToArray())
+						child.SetAttribute(handler.Name, handler.Value);
+				}
+			}
+		}
 		public string InnerText { get { return element.TextContent; } set { element.TextContent = value; } }
 		public string TagName { get { return element.TagName; } }
 

@@ -170,6 +170,14 @@ namespace Cruscotto2018.Tests
 			Element(form, id).SetAttribute("value", value);
 		}
 
+		/// <summary>
+		/// Makes a script the test writes executable, as a setup program is.
+		/// </summary>
+		public static void Chmod(string file)
+		{
+			System.Diagnostics.Process.Start("chmod", "+x \"" + file + "\"").WaitForExit();
+		}
+
 		public static void WaitFor(Func<bool> condition, int milliseconds = 30000)
 		{
 			DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
