@@ -63,8 +63,9 @@ namespace Cruscotto2018
 		/// </summary>
 		public static bool CanConnectToSQL()
 		{
+			string Istanza = GetSQLServerInstance();
 			SqlConnectionStringBuilder Csb = new SqlConnectionStringBuilder();
-			Csb.DataSource = string.IsNullOrEmpty(GetSQLServerInstance()) ? "localhost" : GetSQLServerInstance();
+			Csb.DataSource = Istanza.Length == 0 ? "localhost" : Istanza;
 			Csb.UserID = XmlHelper.StringValue(Home.mConfigDoc, "/root/UtenteDB");
 			Csb.Password = XmlHelper.StringValue(Home.mConfigDoc, "/root/PasswordDB");
 			Csb.IntegratedSecurity = Csb.UserID.Length == 0;

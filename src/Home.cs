@@ -101,8 +101,9 @@ namespace Cruscotto2018
 
 		private static XmlDocument CaricaDati(string XPath)
 		{
+			string FileName = FileDati(XPath);
 			XmlDocument Doc = new XmlDocument();
-			if (File.Exists(FileDati(XPath))) Doc.Load(FileDati(XPath));
+			if (File.Exists(FileName)) Doc.Load(FileName);
 			return Doc;
 		}
 
