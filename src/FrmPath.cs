@@ -246,6 +246,7 @@ namespace Cruscotto2018
                 webBrowser.SetInputItemValue("IdDriveClient", PercorsoClientLocale);
                 webBrowser.SetInputItemValue("IdDriveServer", PercorsoServerLocale);
                 webBrowser.SetInputItemValue("IdDriveServerClient", PercorsoServerClient);
+                webBrowser.SetInputItemValue("IdDriveLocale", PercorsoClientServer);
 
                 // The page receives these in the order client, server, local, which differs from
                 // the order declared here.

@@ -92,14 +92,16 @@ namespace Cruscotto2018.Tests
 					Assert.Equal("D:/", Value(f, "IdDriveClient"));
 					Assert.Equal("F:/", Value(f, "IdDriveServer"));
 					Assert.Equal("G:/", Value(f, "IdDriveServerClient"));
+					Assert.Equal("E:/", Value(f, "IdDriveLocale"));
 					Assert.Equal("Cnm", Value(f, "IdPercorsoServer"));
 					Assert.True(Checked(f, "ckbProxy"));
 					Assert.Equal("8080", Value(f, "porta"));
 					Assert.Equal("", Ui.Element(f, "IdSezioneMono").GetAttribute("hidden"));
 					Assert.Equal("hidden", Ui.Element(f, "IdSezioneMulti").GetAttribute("hidden"));
-					Ui.Press(f, "IdCancel");
+					Ui.Press(f, "IdOk");
 				});
 				Ui.Press(home, "IdPercorsi");
+				Assert.Equal("E:/Cnm", Stored("root/Path/PercorsoClientServer"));
 				home.Close();
 			});
 		}
