@@ -1232,9 +1232,15 @@ namespace Cruscotto2018
                                                 Arguments = string.Format("0;Locale;{0};;;{1};{2};{3}", clientServerPath, Company, User, ModuleSpecifico, sIstanzaDB, sUtenteDB, sPasswordDB);
                                             }
 
-                                            // The exit code is not checked, and the products are
-                                            // marked as installed whatever it is.
-                                            StartSetup(FilePath, Arguments);
+                                            // A setup that fails or cannot be started (-1) stops
+                                            // the run with message 180, leaving its products
+                                            // unmarked; the final check is skipped.
+                                            if (StartSetup(FilePath, Arguments) != 0)
+                                            {
+                                                MsgError = String.Format(M.Msg("180"), sDescription);
+                                                bInterrotto = true;
+                                                break;
+                                            }
 
                                             MarkAsInstalled(sSetupIds);
                                         }

@@ -179,6 +179,13 @@ namespace Cruscotto2018.Tests
 				Program("Controlli.exe", "case \"$1\" in 0\\;*) exit 1;; esac");
 				Assert.Equal(M.Msg("147"), Install(home));
 				Assert.Equal("Controlli.exe 0;A;L:/Cnm;;" + Reg, Calls().Last());
+
+				Program("Controlli.exe", "exit 0");
+				Program("SetupBase.exe", "exit 1");
+				Select("BEP");
+				Assert.Equal(string.Format(M.Msg("180"), "Base"), Install(home));
+				Assert.Equal("SetupBase.exe 0;Locale;L:/Cnm/Base;;;User;User;BEP", Calls().Last());
+				Assert.Equal(InstallInfo.InstalledStateType.Selezionato, State("BEP"));
 				home.Close();
 			});
 		}
