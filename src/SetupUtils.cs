@@ -390,7 +390,7 @@ namespace Cruscotto2018
 
 				DirectoryInfo dInfo = new DirectoryInfo(Folder);
 				DirectorySecurity dSecurity = dInfo.GetAccessControl();
-				dSecurity.AddAccessRule(new FileSystemAccessRule("everyone", FileSystemRights.FullControl, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.InheritOnly, AccessControlType.Allow));
+				dSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null), FileSystemRights.Modify, InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.InheritOnly, AccessControlType.Allow));
 				dInfo.SetAccessControl(dSecurity);
 
 				ManagementClass managementClass = new ManagementClass("win32_share");
@@ -409,17 +409,16 @@ namespace Cruscotto2018
 					MessageBox.Show("Error sharing MMS folders. Please make sure you install as Administrator.", "Error!");
 				}
 
-				var tmpNTAccount = new NTAccount("Everyone");
-				var tmpSecId = (SecurityIdentifier)tmpNTAccount.Translate(typeof(SecurityIdentifier));
+				var tmpSecId = new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null);
 				var tmpSidArray = new byte[tmpSecId.BinaryLength];
 				tmpSecId.GetBinaryForm(tmpSidArray, 0);
 
 				var win32Trustee = new ManagementClass(new System.Management.ManagementPath("Win32_Trustee"), null);
-				win32Trustee["Name"] = "Everyone";
+				win32Trustee["Name"] = "Authenticated Users";
 				win32Trustee["SID"] = tmpSidArray;
 
 				var win32Ace = new ManagementClass(new System.Management.ManagementPath("Win32_Ace"), null);
-				win32Ace["AccessMask"] = 0x1F00FF; // Full Control
+				win32Ace["AccessMask"] = 0x1301BF; // Change: read, write, delete
 				win32Ace["AceFlags"] = AceFlags.ObjectInherit | AceFlags.ContainerInherit;
 				win32Ace["AceType"] = AceType.AccessAllowed;
 				win32Ace["Trustee"] = win32Trustee;
