@@ -559,6 +559,7 @@ namespace Cruscotto2018
                     processStart.StartInfo.UseShellExecute = false;
                     processStart.StartInfo.CreateNoWindow = true;
                     processStart.Start();
+                    processStart.Dispose();
                 }
             }
             catch (Exception ex)

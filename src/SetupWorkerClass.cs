@@ -296,9 +296,9 @@ namespace Cruscotto2018
             }
             catch (Exception ex)
             {
-                // MsgError keeps whatever it held before the exception, possibly empty, and DoWork
-                // then skips the installation.
+                // The exception's text becomes MsgError, and DoWork then skips the installation.
                 Program.LogError(ex);
+                MsgError = ex.Message;
                 return false;
             }
         }
@@ -1090,10 +1090,8 @@ namespace Cruscotto2018
                         if (XmlHelper.StringValue(xSoftware, "Link") == sLink)
                         {
                             SetupIds = SetupIds + "," + I.Id;
-                            // A merged product without ModuloSpecifico throws here. The catch logs
-                            // it and returns what has been merged so far, with that product
-                            // already counted in SetupIds.
-                            Result = Result + "," + xSoftware["ModuloSpecifico"].InnerText;
+                            // A merged product without ModuloSpecifico adds an empty module.
+                            Result = Result + "," + XmlHelper.StringValue(xSoftware, "ModuloSpecifico");
                             SetupDesc = SetupDesc + ", " + xSoftware["Description"].InnerText;
                             I.InstalledState = InstallInfo.InstalledStateType.InInstallazione;
                         }
