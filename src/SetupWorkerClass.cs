@@ -1161,10 +1161,9 @@ namespace Cruscotto2018
                             if (!bShutingDown)
                             {
                                 // Spreads 70 points over the selected products. For example, 3
-                                // products give 23, so the steps show 30, 53 and 76. If checks
-                                // pass with no product selected, 70 / 0 throws and the outer catch
-                                // only logs, so no end notice is posted.
-                                int Increment = 70 / SelectionCount;
+                                // products give 23, so the steps show 30, 53 and 76. With no
+                                // product selected no setup runs, and the final check follows.
+                                int Increment = 70 / Math.Max(SelectionCount, 1);
                                 int Count = 0;
                                 bool bInterrotto = false;
                                 // Walks every Software node in config order. Only nodes still

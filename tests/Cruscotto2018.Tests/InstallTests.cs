@@ -127,6 +127,10 @@ namespace Cruscotto2018.Tests
 				Assert.Equal("100", Ui.Element(home, "IdMeter").GetAttribute("value"));
 				Assert.Equal("Completo", Ui.Element(home, "IdMeterText").InnerText);
 
+				Select();
+				Assert.Equal(M.Msg("179"), Install(home));
+				Assert.Equal(new[] { "Controlli.exe 0;A;L:/Cnm;;" + Reg }, Calls());
+
 				Settings(false, true, true, false);
 				Select("BEP");
 				Assert.Equal(M.Msg("179"), Install(home, 2));
