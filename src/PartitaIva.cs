@@ -72,11 +72,11 @@ namespace Cruscotto2018
 			}
 			bool b1 = ( Sum % 10 == 0 && Sum!=0 );
 			// per queste società lo stato rilascia codici con nove o otto all'inizio, applico degli ulteriori controlli
-			if (PartitaIva.ToString().Length>=1) 
+			if (PartitaIva.Length>=1) 
 			{
 				if (b1) 
 				{
-					string c1 = PartitaIva.ToString().Substring(0,1);
+					string c1 = PartitaIva.Substring(0,1);
 					// Applied only after the checksum passes, so a leading 8 or 9 turns an
 					// otherwise valid number into a failure.
 					b1 = b1 && (c1!="9" && c1!="8");
@@ -142,14 +142,14 @@ namespace Cruscotto2018
 			string codice_2 = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
 			string codice_3 = "BAKPLCQDREVOSFTGUHMINJWZYX";
 			//Questa porzione calcola la somma degli indici di posizione dispari ...
-			for (int iIndiceCaratteri =1; iIndiceCaratteri <= 13; iIndiceCaratteri=iIndiceCaratteri+ (1+1))
+			for (int iIndiceCaratteri =1; iIndiceCaratteri <= 13; iIndiceCaratteri += 2)
 			{
 				// At odd indices 1 to 13, a character adds its position in codice_2, so 'A' or '0'
 				// adds 0.
 				iSommaCaratteri = iSommaCaratteri+ codice_2.IndexOf(codice_1[codici.IndexOf(sCF[iIndiceCaratteri])]);// codice di posizioni dispari
 			}
 			//.. e quella degli indici di posizione pari
-			for (int iIndiceCaratteri = 0; iIndiceCaratteri <= 14; iIndiceCaratteri=iIndiceCaratteri+ (1+1))
+			for (int iIndiceCaratteri = 0; iIndiceCaratteri <= 14; iIndiceCaratteri += 2)
 			{
 				// At even indices 0 to 14, codice_3 is used instead, so 'A' or '0' adds 1.
 				iSommaCaratteri = iSommaCaratteri + codice_3.IndexOf(codice_1[codici.IndexOf(sCF[iIndiceCaratteri])]); //codici di posizione pari
