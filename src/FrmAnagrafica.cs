@@ -30,7 +30,7 @@ namespace Cruscotto2018
 			InitializeComponent();
 		}
 
-		private void FrmParametri_Load(object sender, EventArgs e)
+		private void FrmAnagrafica_Load(object sender, EventArgs e)
 		{
 			int iWidth = XmlHelper.Int32Value(Home.mConfigDoc, "root/Form/Anagrafica/Size/Width");
 			int iHeight = XmlHelper.Int32Value(Home.mConfigDoc, "root/Form/Anagrafica/Size/Height"); 
@@ -264,7 +264,7 @@ namespace Cruscotto2018
 			this.Name = "FrmAnagrafica";
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-			this.Load += new System.EventHandler(this.FrmParametri_Load);
+			this.Load += new System.EventHandler(this.FrmAnagrafica_Load);
 			this.ResumeLayout(false);
 
 		}

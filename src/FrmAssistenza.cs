@@ -27,7 +27,7 @@ namespace Cruscotto2018
 			InitializeComponent();
 		}
 
-		private void FrmParametri_Load(object sender, EventArgs e)
+		private void FrmAssistenza_Load(object sender, EventArgs e)
 		{
 			int iWidth = XmlHelper.Int32Value(Home.mConfigDoc, "root/Form/Assistenza/Size/Width");
 			int iHeight = XmlHelper.Int32Value(Home.mConfigDoc, "root/Form/Assistenza/Size/Height");
@@ -174,7 +174,7 @@ namespace Cruscotto2018
 			this.Name = "FrmAssistenza";
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-			this.Load += new System.EventHandler(this.FrmParametri_Load);
+			this.Load += new System.EventHandler(this.FrmAssistenza_Load);
 			this.ResumeLayout(false);
 
 		}

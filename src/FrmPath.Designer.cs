@@ -41,7 +41,7 @@ namespace Cruscotto2018
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-            this.Load += new System.EventHandler(this.FrmParametri_Load);
+            this.Load += new System.EventHandler(this.FrmPath_Load);
             this.ResumeLayout(false);
         }
 

@@ -41,7 +41,7 @@ namespace Cruscotto2018
         /// the page named by /root/HTMLPath; filling the fields must wait for DocumentCompleted,
         /// because the page's elements do not exist until the document has loaded.
         /// </summary>
-        private void FrmParametri_Load(object sender, EventArgs e)
+        private void FrmPath_Load(object sender, EventArgs e)
         {
             int width = XmlHelper.Int32Value(Home.mConfigDoc, "root/Form/Path/Size/Width");
             int height = XmlHelper.Int32Value(Home.mConfigDoc, "root/Form/Path/Size/Height");

@@ -102,13 +102,13 @@ namespace Cruscotto2018
 			this.ShowIcon = false;
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-			this.Load += new System.EventHandler(this.FrmParametri_Load);
+			this.Load += new System.EventHandler(this.FrmSoftware_Load);
 			this.ResumeLayout(false);
 
 		}
 		#endregion
 
-		private void FrmParametri_Load(object sender, System.EventArgs e)
+		private void FrmSoftware_Load(object sender, System.EventArgs e)
 		{
 			try
 			{
