@@ -54,7 +54,7 @@ namespace Cruscotto2018
 			// The inputs exist only once the document has loaded, which is why filling them
 			// happens here rather than in the Load handler.
 			webBrowser.ObjectForScripting = this;
-			CaricaDatiAnarafici();
+			CaricaDatiAnagrafici();
 		}
 
 		/// <summary>
@@ -97,7 +97,7 @@ namespace Cruscotto2018
 			}
 		}
 
-		private void CaricaDatiAnarafici()
+		private void CaricaDatiAnagrafici()
 		{
 			try
 			{

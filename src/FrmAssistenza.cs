@@ -44,7 +44,7 @@ namespace Cruscotto2018
 			// Set only after the document has loaded, so script in the page can call this form's
 			// public methods such as OnChiudi.
 			webBrowser.ObjectForScripting = this;
-			CaricaDatiAnarafici();
+			CaricaDatiAnagrafici();
 		}
 
 		/// <summary>
@@ -89,7 +89,7 @@ namespace Cruscotto2018
 			}
 		}
 
-		private void CaricaDatiAnarafici()
+		private void CaricaDatiAnagrafici()
 		{
 		}
 
