@@ -119,7 +119,7 @@ namespace Cruscotto2018
 		public void SetItemValue(String ElementId, String XPath)
 		{
 			// Skips ids missing from the page; otherwise the node's text becomes the input value.
-			if (webBrowser.Document.GetElementById(ElementId) != null && (mshtml.IHTMLInputElement)webBrowser.Document.GetElementById(ElementId).DomElement != null)
+			if (webBrowser.Document.GetElementById(ElementId) != null && webBrowser.Document.GetElementById(ElementId).DomElement != null)
 			{
 				((mshtml.IHTMLInputElement)webBrowser.Document.GetElementById(ElementId).DomElement).value = XmlHelper.CreateNodeEx( Home.mDocAnagrafica, Home.mDocAnagrafica, XPath).InnerText;
 			}

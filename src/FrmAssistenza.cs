@@ -97,7 +97,7 @@ namespace Cruscotto2018
 		{
 			// Copies the text at XPath in Home.mDocAnagrafica into the input with id ElementId;
 			// nothing happens when the page has no element with that id.
-			if (webBrowser.Document.GetElementById(ElementId) != null && (mshtml.IHTMLInputElement)webBrowser.Document.GetElementById(ElementId).DomElement != null)
+			if (webBrowser.Document.GetElementById(ElementId) != null && webBrowser.Document.GetElementById(ElementId).DomElement != null)
 			{
 				((mshtml.IHTMLInputElement)webBrowser.Document.GetElementById(ElementId).DomElement).value = XmlHelper.CreateNodeEx( Home.mDocAnagrafica, Home.mDocAnagrafica, XPath).InnerText;
 			}
