@@ -71,8 +71,7 @@ namespace Cruscotto2018
         {
             try
             {
-                string CnmFolder = string.Empty;
-                CnmFolder = XmlHelper.StringValue(Home.mConfigDoc, "/root/CnmFolder");
+                string CnmFolder = XmlHelper.StringValue(Home.mConfigDoc, "/root/CnmFolder");
 
                 // When both CnmFolder and the old value are set, the old value is cut after its
                 // first separator so the chooser starts from a bare drive: D:\Prog\X becomes D:\.
