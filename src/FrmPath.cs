@@ -306,10 +306,10 @@ namespace Cruscotto2018
                 {
                     return "C:\\"; // per i computer x86
                 }
-                int nFInalSeparatorPosition = Percorso.IndexOf(System.IO.Path.DirectorySeparatorChar);
-                if (nFInalSeparatorPosition > 0)
+                int nFirstSeparatorPosition = Percorso.IndexOf(System.IO.Path.DirectorySeparatorChar);
+                if (nFirstSeparatorPosition > 0)
                 {
-                    return Percorso.Substring(0, nFInalSeparatorPosition + 1);
+                    return Percorso.Substring(0, nFirstSeparatorPosition + 1);
                 }
                 // Se non funziona nè la prima nè la seconda ritorno "C:\"
                 return "C:\\";
