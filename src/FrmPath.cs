@@ -249,7 +249,7 @@ namespace Cruscotto2018
 
                 // The page receives these in the order client, server, local, which differs from
                 // the order declared here.
-                bool bClient = SetupUtils.IsThereClintInstalled();
+                bool bClient = SetupUtils.IsThereClientInstalled();
                 bool bLocale = SetupUtils.IsThereLocalInstalled();
                 bool bServer = SetupUtils.IsThereServerInstalled();
 

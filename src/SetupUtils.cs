@@ -180,7 +180,7 @@ namespace Cruscotto2018
 		/// <summary> 
 		/// Render check installati client in configuratore
 		/// </summary>
-		public static bool IsThereClintInstalled()
+		public static bool IsThereClientInstalled()
 		{
 			foreach (XmlNode SoftwareNode in Home.mConfigDoc.GetElementsByTagName("Software"))
 			{
