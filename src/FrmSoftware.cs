@@ -286,7 +286,7 @@ namespace Cruscotto2018
 					else
 					{
 						string sSetupFileName = Home.GetSetupFileName(xnSoft);
-						ii.SetrupFileName = sSetupFileName;
+						ii.SetupFileName = sSetupFileName;
 						// An entry already at state 3 skips the setup-file branch and keeps its
 						// zip handling.
 						if (File.Exists(sSetupFileName) && ii.SoftwareState != 3)

@@ -39,7 +39,7 @@ namespace Cruscotto2018
 		/// <summary>
 		/// Nome del file Setup
 		/// </summary>
-		public string SetrupFileName=string.Empty;
+		public string SetupFileName=string.Empty;
 		/// <summary>
 		/// Stato della installazione
 		/// </summary>
