@@ -280,7 +280,6 @@ namespace Cruscotto2018
 					
 					if (ii.SoftwareState == 1)
 					{
-						ii.SoftwareState = 1;			
 						webBrowser.Document.InvokeScript("SetSoftwareState", new object [] {ii.InstalledState, 1, SoftwareId});
 					}
 					else
