@@ -300,8 +300,7 @@ namespace Cruscotto2018
 							// entry always gets one.
 							if (!File.Exists(ii.ZipFileName))
 							{	
-								string sZipFileName = Home.GetZipFileName(xnSoft);
-								ii.ZipFileName = sZipFileName;	
+								ii.ZipFileName = Home.GetZipFileName(xnSoft);
 							}
 							// A non-empty zip name gives state 3 and is passed to the page; an
 							// empty one gives state 4.
