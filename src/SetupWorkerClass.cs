@@ -42,7 +42,7 @@ namespace Cruscotto2018
         /// <summary>
         /// Signature of InvokeMsgBoxMethod, posted by MessageBoxShow through home.BeginInvoke.
         /// </summary>
-        public delegate void InvokeMegBoxDelegate(string Message, string Title, MessageBoxButtons Btn, MessageBoxIcon Icon);
+        public delegate void InvokeMsgBoxDelegate(string Message, string Title, MessageBoxButtons Btn, MessageBoxIcon Icon);
 
         /// <summary>
         /// Signature of InvokeOnEndInstallMethod, posted by OnEndInstall once DoWork has finished.
@@ -930,7 +930,7 @@ namespace Cruscotto2018
             try
             {
                 object[] param = { Message, Title, Btn, Icon };
-                home.BeginInvoke(new InvokeMegBoxDelegate(InvokeMsgBoxMethod), param);
+                home.BeginInvoke(new InvokeMsgBoxDelegate(InvokeMsgBoxMethod), param);
             }
             catch (Exception ex)
             {
