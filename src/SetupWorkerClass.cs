@@ -948,7 +948,6 @@ namespace Cruscotto2018
         {
             try
             {
-                object[] param = { perc, Text };
                 if (Home.This.FaseServerClient == 0)
                 {
                     perc = perc / 2;
@@ -957,9 +956,7 @@ namespace Cruscotto2018
                 {
                     perc = 50 + (perc / 2);
                 }
-                // The array was built with the raw value, so the scaled one must be written back
-                // before posting.
-                param[0] = perc;
+                object[] param = { perc, Text };
 
                 home.BeginInvoke(new InvokeDelegate(InvokeMethod), param);
             }
