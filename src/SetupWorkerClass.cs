@@ -1179,19 +1179,17 @@ namespace Cruscotto2018
                                             string ServerLocation = UIExtensions.PercorsoServer();
                                             string ClientServerLocation = UIExtensions.PercorsoClientServer();
 
-                                            string ModuleSpecifico = (xSoftware["ModuloSpecifico"] == null ? "" : xSoftware["ModuloSpecifico"].InnerText);
                                             string InstallLocation = (xSoftware["DirectoryInstallazione"] == null ? "" : xSoftware["DirectoryInstallazione"].InnerText);
                                             
                                             string sUtenteDB = XmlHelper.StringValue(Home.mConfigDoc, "/root/UtenteDB");
                                             string sPasswordDB = XmlHelper.StringValue(Home.mConfigDoc, "/root/PasswordDB");
                                             string sIstanzaDB = XmlHelper.StringValue(Home.mConfigDoc, "/root/IstanzaDB");
                                             
-                                            string sSetupIds = xSoftware.Attributes["Id"].Value;
-                                            string sDescription = xSoftware["Description"].InnerText;
+                                            string sSetupIds;
+                                            string sDescription;
 
-                                            // Overwrites the id and description read just above
-                                            // with the merged lists.
-                                            ModuleSpecifico = AccorpaSetup(xSoftware, out sSetupIds, out sDescription);
+                                            // Ids, descriptions and modules of this product and those merged with it.
+                                            string ModuleSpecifico = AccorpaSetup(xSoftware, out sSetupIds, out sDescription);
                                             // More than one id replaces the description shown with
                                             // message 162.
                                             if (sSetupIds.IndexOf(',') > 0) sDescription = M.Msg("162");
