@@ -1280,7 +1280,6 @@ namespace Cruscotto2018
             {
                 Program.WriteLog(5, "Avvio di " + ExeFilename + " " + Arguments);
 
-                int Ret = -1;
                 Process P = new Process()
                 {
                     StartInfo =
@@ -1296,7 +1295,7 @@ namespace Cruscotto2018
                 P.Start();
                 P.WaitForExit();
 
-                Ret = P.ExitCode;
+                int Ret = P.ExitCode;
                 P.Close();
 
                 Program.WriteLog(5, "Terminato " + ExeFilename + " " + Arguments + " ritorno " + Ret.ToString());
