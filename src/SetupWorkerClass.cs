@@ -624,7 +624,7 @@ namespace Cruscotto2018
         /// <summary>
         /// Always returns true.
         /// </summary>
-        public static bool ControllaLetturaScritturarcorsoClient()
+        public static bool ControllaLetturaScritturaPercorsoClient()
         {
             try
             {
