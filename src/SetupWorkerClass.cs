@@ -638,22 +638,6 @@ namespace Cruscotto2018
         }
 
         /// <summary>
-        /// Always returns true.
-        /// </summary>
-        public static bool ControllaLetturaScritturarcorsoServer()
-        {
-            try
-            {
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Program.LogError(ex);
-                return false;
-            }
-        }
-
-        /// <summary>
         /// Rewrites Home.ListaComponentiNecessari so it keeps only the component codes still
         /// needed. Codes 6, 8 and 9 drop out when IsFramework4Installed, IsFramework35Installed or
         /// IsFramework46Installed report true. Code 7 drops out only in multi-user server mode with
