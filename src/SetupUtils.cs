@@ -374,7 +374,7 @@ namespace Cruscotto2018
 			if (ChooseDrive.GetDriveInfo(Drive, out di))
 			{
 				if (string.IsNullOrEmpty(di.Server)) return("localhost");
-				return di.Server??"localhost";
+				return di.Server;
 			}
 			return("localhost");
 		}
