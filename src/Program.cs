@@ -87,7 +87,7 @@ namespace Cruscotto2018
 		public static void LogError(Exception exch)
 		{
 			// Log dell'errore verificatosi
-			WriteLog(1, "Errore:"+exch.Message+ " "+exch.Source + " " + exch.StackTrace);
+			WriteLog(LogLevels.Error, "Errore:"+exch.Message+ " "+exch.Source + " " + exch.StackTrace);
 		}
 
 		/// <summary>
