@@ -199,9 +199,8 @@ namespace Cruscotto2018
                                     if (!String.IsNullOrEmpty(sIstanza))
                                     {
                                         // --- ESCE IL MESSAGGIO DI SQL SERVER INESISTENTE
-                                        String sInstanza = XmlHelper.StringValue(Home.mConfigDoc, "/root/IstanzaDB");
-                                        Program.WriteLog(5, "E’ stata rilevata la presenza dell’istanza " + sInstanza + " ma non risulta raggiungibile. Verificare");
-                                        MsgError = String.Format(M.Msg("175"), sInstanza);
+                                        Program.WriteLog(5, "E’ stata rilevata la presenza dell’istanza " + sIstanza + " ma non risulta raggiungibile. Verificare");
+                                        MsgError = String.Format(M.Msg("175"), sIstanza);
                                         // Any value other than 0 or 1 makes SetSetupMeter pass
                                         // percentages through unscaled.
                                         Home.This.FaseServerClient = -1;
