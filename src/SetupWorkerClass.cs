@@ -1208,10 +1208,13 @@ namespace Cruscotto2018
                                             }
 
                                             // A setup that fails or cannot be started (-1) stops
-                                            // the run with message 180, leaving its products
-                                            // unmarked; the final check is skipped.
+                                            // the run with message 180, setting the products merged
+                                            // into it back to Selezionato; the final check is skipped.
                                             if (StartSetup(FilePath, Arguments) != 0)
                                             {
+                                                foreach (InstallInfo I in Home.InstallList)
+                                                    if (I.InstalledState == InstallInfo.InstalledStateType.InInstallazione)
+                                                        I.InstalledState = InstallInfo.InstalledStateType.Selezionato;
                                                 MsgError = String.Format(M.Msg("180"), sDescription);
                                                 bInterrotto = true;
                                                 break;

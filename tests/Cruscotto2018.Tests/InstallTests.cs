@@ -190,6 +190,15 @@ namespace Cruscotto2018.Tests
 				Assert.Equal(string.Format(M.Msg("180"), "Base"), Install(home));
 				Assert.Equal("SetupBase.exe 0;Locale;L:/Cnm/Base;;;User;User;BEP", Calls().Last());
 				Assert.Equal(InstallInfo.InstalledStateType.Selezionato, State("BEP"));
+
+				Program("SetupDic.exe", "exit 1");
+				Select("DIC", "F24");
+				Assert.Equal(string.Format(M.Msg("180"), M.Msg("162")), Install(home));
+				Calls();
+				Program("SetupDic.exe", "exit 0");
+				Install(home);
+				Assert.Contains("SetupDic.exe 0;Locale;L:/Cnm/Dic;;;User;User;DIC,F24", Calls());
+				Assert.True(new[] { "DIC", "F24" }.All(id => State(id) == InstallInfo.InstalledStateType.AppenaInstallato));
 				home.Close();
 			});
 		}
